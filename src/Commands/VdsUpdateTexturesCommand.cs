@@ -1,0 +1,71 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Evleria.Galrolix.TextureGenerator.Configuration;
+using Evleria.Galrolix.TextureGenerator.Controllers;
+using Evleria.Galrolix.TextureGenerator.Ribbon;
+using Evleria.Galrolix.TextureGenerator.Services.Mef;
+using Evleria.Galrolix.TextureGenerator.Services.WindowController;
+using Evleria.Galrolix.TextureGenerator.View;
+using Evleria.Galrolix.TextureGenerator.ViewModel;
+using System;
+using System.ComponentModel;
+using System.ComponentModel.Composition;
+using System.Linq;
+using Res = Evleria.Galrolix.TextureGenerator.Properties.Resources;
+namespace Evleria.Galrolix.TextureGenerator.Commands
+{
+    /// <summary>
+    /// Ribbon button at order 3 on panel 2 that opens the update page.
+    /// </summary>
+    [Button("Galrolix",
+     "Galrolix",
+     "Texturen updaten",
+     "Texturen\r\nupdaten",
+     Image = "Update.png",
+     LargeImage = "Update.png",
+     PanelIndex = 2,
+     Order = 3,
+     TranslationKey = "Ribbon_Update_Textures")]
+    [Transaction(TransactionMode.ReadOnly)]
+    public class VdsUpdateTexturesCommand : IExternalCommand
+    {
+        private IWindowController winctrl;
+        /// <summary>
+        /// Opens the update page as a non-blocking window. There is no try/catch, so failures
+        /// propagate.
+        /// </summary>
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            if (!this.CanExec(commandData.Application))
+                return Result.Cancelled;
+
+
+            AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
+
+            string url = configuration.UrlUpdate;
+
+            IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
+            vm.Url = url;
+            MefServiceLocator.Instance.GetInstance<IWindowController>().OpenWebviewWindow("window", vm, false,true);
+
+
+            return Result.Succeeded;
+
+        }
+        /// <summary>
+        /// Needs an active document and no open add-in window.
+        /// </summary>
+        private bool CanExec(UIApplication applicationData)
+        {
+            if (winctrl == null)
+                winctrl = MefServiceLocator.Instance.GetInstance<IWindowController>();
+
+            if (applicationData.ActiveUIDocument?.Document == null)
+                return false;
+
+            return winctrl.OpenWindows().Count <= 0;
+        }
+
+    }
+}

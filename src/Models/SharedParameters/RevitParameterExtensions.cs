@@ -1,0 +1,418 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using Evleria.Galrolix.TextureGenerator.Services.Mef;
+using Category = Autodesk.Revit.DB.Category;
+
+
+namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
+{
+    /// <summary>
+    /// Binds project parameters to categories and reads and writes element parameters by name, with
+    /// optional unit conversion. Numeric text is parsed with en-US rules.
+    /// </summary>
+    internal static class RevitParameterExtensions
+    {
+        /// <summary>
+        /// en-US fixes the decimal separator to '.', so "2.5" parses the same whatever the user's
+        /// regional settings.
+        /// </summary>
+        private static CultureInfo en_US = new CultureInfo("en-US");
+        /// <summary>
+        /// Resolved lazily from the MEF locator on first use. Every public entry point repeats the
+        /// check before touching it.
+        /// </summary>
+        private static ISharedParameters spf = null;
+        /// <summary>
+        /// Setters and getters are cached per StorageType for the process lifetime. The getter
+        /// cache keeps whichever unit was passed on the first call for that storage type.
+        /// </summary>
+        private static Dictionary<StorageType, Action<object, Parameter>> cached_ValueSetters = new Dictionary<StorageType, Action<object, Parameter>>();
+        private static Dictionary<StorageType, Func<Parameter, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, object>>();
+
+        /// <summary>
+        /// Binds the named parameter as a type parameter to one category, extending an existing
+        /// type binding when there is one. It changes the document, so the caller must have a
+        /// transaction open.
+        /// </summary>
+        public static void SetParameterTypeBinding(this Category element, string sharedOrProjectParameter,
+            ForgeTypeId typeofparameter, Document doc)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+            
+            BindingMap map = doc.ParameterBindings;
+            DefinitionBindingMapIterator iterator = map.ForwardIterator();
+
+            while (iterator.MoveNext())
+            {
+                Definition definition = iterator.Key;
+                // Names match ignoring case. The first matching definition with a type binding is
+                // used.
+                if (string.Equals(definition.Name, sharedOrProjectParameter, StringComparison.OrdinalIgnoreCase))
+                {
+                    // A same-named definition of another data type is an error rather than being
+                    // silently reused or duplicated.
+                    if (definition.GetDataType() != typeofparameter)
+                    {
+                        throw new ArgumentException(string.Format(
+                            "Parameter {0} found, but with different type, got type {1}, requested type {2}",
+                            definition.Name, definition.GetDataType(), typeofparameter));
+                    }
+
+                    // check if this is a type or instance parameter
+                    if (iterator.Current is TypeBinding binding)
+                    {
+                        // Already bound to this category, so nothing changes and the method
+                        // returns early.
+                        if (binding.Categories.Contains(element)) return;
+                        binding.Categories.Insert(element);
+                        // Inserting into the binding's CategorySet alone does not update the
+                        // document. ReInsert writes the changed binding back.
+                        map.ReInsert(definition, binding);
+                        return;
+                    }
+                }
+            }
+
+            // Reached when no matching type binding exists, including when the name is bound only
+            // as an instance parameter.
+            spf.EnsureDefinition(sharedOrProjectParameter, typeofparameter);
+            var parameter = spf.RetrieveParameterDefinition(sharedOrProjectParameter);
+
+            // throw exception if parameter definition cannot be found.
+            if (parameter == null)
+            {
+                throw new ArgumentException(string.Format("Parameter Not Found : {0}", sharedOrProjectParameter));
+            }
+
+            CategorySet elements = new CategorySet();
+            elements.Insert(element);
+            TypeBinding typebinding = new TypeBinding(elements);
+            // A new binding covers only this category. Other categories are added on later calls
+            // through the ReInsert path above.
+            map.Insert(parameter, typebinding);
+        }
+
+        /// <summary>
+        /// Same as SetParameterTypeBinding but for instance bindings on the active document. It
+        /// needs an open UI document and an open transaction.
+        /// </summary>
+        public static void SetParameterInstanceBinding(this Category element, string sharedOrProjectParameter,
+            ForgeTypeId typeofparameter, UIApplication app)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+            
+            BindingMap map = app.ActiveUIDocument.Document.ParameterBindings;
+            DefinitionBindingMapIterator iterator = map.ForwardIterator();
+
+            while (iterator.MoveNext())
+            {
+                Definition definition = iterator.Key;
+                if (string.Equals(definition.Name, sharedOrProjectParameter, StringComparison.OrdinalIgnoreCase))
+                {
+                    if (definition.GetDataType() != typeofparameter)
+                    {
+                        throw new ArgumentException(string.Format(
+                            "Parameter {0} found, but with different type, got type {1}, requested type {2}",
+                            definition.Name, definition.GetDataType(), typeofparameter));
+                    }
+
+                    // check if this is a type or instance parameter
+                    if (iterator.Current is InstanceBinding binding)
+                    {
+                        if (binding.Categories.Contains(element)) return;
+                        binding.Categories.Insert(element);
+                        // ReInsert is needed for the same reason as in SetParameterTypeBinding.
+                        map.ReInsert(definition, binding);
+                        return;
+                    }
+                }
+            }
+
+            spf.EnsureDefinition(sharedOrProjectParameter, typeofparameter);
+            var parameter = spf.RetrieveParameterDefinition(sharedOrProjectParameter);
+
+            // throw exception if parameter definition cannot be found.
+            if (parameter == null)
+            {
+                throw new ArgumentException(string.Format("Parameter Not Found : {0}", sharedOrProjectParameter));
+            }
+
+            CategorySet elements = new CategorySet();
+            elements.Insert(element);
+            InstanceBinding instanceBinding = new InstanceBinding(elements);
+            map.Insert(parameter, instanceBinding);
+        }
+
+        /// <summary>
+        /// sets a parameter value on a type to an element.
+        /// will not commit to document with this method. 
+        /// </summary>
+        public static void SetParameterValue(this Element element, string sharedParameter, object value)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+
+            // check if lookup on built in name. if not found lookup on guid
+            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            // The BuiltInParameter enum name takes precedence. Only when none matches is the first
+            // parameter whose display name matches, ignoring case, used.
+            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            // An unknown parameter is ignored silently, unlike SetInstanceParameterValue, which
+            // throws.
+            if (eles == null) return;
+
+            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            {
+                CreateCachedSetterForStorageType(eles.StorageType);
+            }
+
+            // For ElementId the cached action is null, so this call throws NullReferenceException.
+            cached_ValueSetters[eles.StorageType].Invoke(value, eles);
+        }
+
+        /// <summary>
+        /// Like SetParameterValue, but the value is given in the named display unit. It is
+        /// converted to internal units when the unit symbol is valid for the parameter's spec.
+        /// </summary>
+        public static void SetParameterValue(this Element element, string sharedParameter, object value, string unit)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+
+            // check if lookup on built in name. if not found lookup on guid
+            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (eles == null) return;
+
+            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            {
+                CreateCachedSetterForStorageType(eles.StorageType);
+            }
+
+            var valueSetter = cached_ValueSetters[eles.StorageType];
+
+            var symbols = new DisplayUnitGenerator();
+            var unitInfo = symbols.FetchSymbols(eles.Definition.GetDataType()).Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+
+            if (unitInfo != null)
+            {
+                Trace.TraceInformation($"Display unit found : using {unitInfo.Item1}");
+                // Converts through text with en-US formatting. With millimetres as the unit, for
+                // example, "1000" becomes about 3.28084 feet before it is stored.
+                valueSetter.Invoke(UnitUtils.ConvertToInternalUnits(double.Parse(value.ToString(), en_US), unitInfo.Item1).ToString(en_US), eles);
+            }
+            else
+            {
+                // An unknown or empty unit symbol stores the value as given, assumed to be in
+                // internal units already.
+                valueSetter.Invoke(value, eles);
+            }
+        }
+
+
+        /// <summary>
+        /// Returns the parameter value as text, or null when no parameter matches the name.
+        /// </summary>
+        public static string GetParameterValue(this Element element, string sharedParameter, string unit)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+
+            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (eles == null) return null;
+
+            if (!cached_ValueGetters.ContainsKey(eles.StorageType))
+            {
+                CreateCachedGetterForStorageType(eles.StorageType, unit);
+            }
+
+            // For ElementId the cached function is null and this call throws. A null string value
+            // from AsString also throws here, on ToString.
+            return cached_ValueGetters[eles.StorageType].Invoke(eles).ToString();
+        }
+
+        /// <summary>
+        /// sets a parameter value on an instance to an element.
+        /// will not commit to document with this method.
+        /// Will throw an argument exception if the instance parameter is not found 
+        /// </summary>
+        public static void SetInstanceParameterValue(this Element element, string sharedParameter, object value)
+        {
+            // Init if not yet initialized
+            if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
+
+            var eles = element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (eles == null)
+            {
+                throw new ArgumentException(string.Format("Parameter not found on instance {0} ==> {1}", sharedParameter, element.Name));
+            }
+
+            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            {
+                CreateCachedSetterForStorageType(eles.StorageType);
+            }
+
+            cached_ValueSetters[eles.StorageType].Invoke(value, eles);
+        }
+
+        /// <summary>
+        /// Resets every writable parameter whose name starts with "Gyproc." to zero or an empty
+        /// string. This covers the "Gyproc.I." instance parameters too. It needs an open
+        /// transaction.
+        /// </summary>
+        public static void ClearCustomTypeParameters(this Element element)
+        {
+            element.Parameters.OfType<Parameter>()
+                .Where(X => X.Definition.Name.StartsWith("Gyproc.", StringComparison.OrdinalIgnoreCase))
+                .Where(X => !X.IsReadOnly)
+                .ToList()
+                .ForEach(X =>
+                {
+                    switch (X.StorageType)
+                    {
+                        case StorageType.None:
+                            // Inside ForEach, return only skips this parameter. ElementId values
+                            // are left unchanged.
+                            return;
+                        case StorageType.Integer:
+                            X.Set(0);
+                            break;
+                        case StorageType.Double:
+                            X.Set(0.0);
+                            break;
+                        case StorageType.String:
+                            X.Set("");
+                            break;
+                        default:
+                            return;
+                    }
+                });
+        }
+
+        /// <summary>
+        /// Resets only the writable "Gyproc.I." parameters, in the same way as
+        /// ClearCustomTypeParameters.
+        /// </summary>
+        public static void ClearCustomInstanceParameters(this Element element)
+        {
+            element.Parameters.OfType<Parameter>().Where(X => X.Definition.Name.StartsWith("Gyproc.I.", StringComparison.OrdinalIgnoreCase))
+                .Where(X => !X.IsReadOnly)
+                .ToList()
+                .ForEach(X =>
+                {
+                    switch (X.StorageType)
+                    {
+                        case StorageType.None:
+                            return;
+                        case StorageType.Integer:
+                            X.Set(0);
+                            break;
+                        case StorageType.Double:
+                            X.Set(0.0);
+                            break;
+                        case StorageType.String:
+                            X.Set("");
+                            break;
+                        default:
+                            return;
+                    }
+                });
+        }
+
+        public static void RemoveParameterFromProject(this Definition def, Document doc)
+        {
+            // Removing the binding detaches the parameter from every category in this document,
+            // along with the values stored on elements.
+            doc.ParameterBindings.Remove(def);
+        }
+
+        private static void CreateCachedSetterForStorageType(StorageType storageType)
+        {
+            Action<object, Parameter> action = null;
+            switch (storageType)
+            {
+                case StorageType.None:
+                    // Throws before anything is added to the cache, so the same storage type
+                    // throws again on every call.
+                    throw new NotImplementedException("Storage Type not yet implemented on parameter");
+                case StorageType.Integer:
+                    action = (value, parameter) =>
+                    {
+                        // Blank text leaves the value unchanged rather than failing to parse. A
+                        // null value throws on ToString.
+                        if (!string.IsNullOrWhiteSpace(value.ToString()))
+                        {
+                            // int.Parse uses the current culture, unlike the double path, which
+                            // uses en-US.
+                            parameter.Set(int.Parse(value.ToString()));
+                        }
+                    };
+                    break;
+                case StorageType.Double:
+                    action = (value, parameter) =>
+                    {
+                        if (!string.IsNullOrWhiteSpace(value.ToString()))
+                        {
+                            parameter.Set(double.Parse(value.ToString(), en_US));
+                        }
+                    };
+                    break;
+                case StorageType.String:
+                    // Stores the text as is, including an empty string.
+                    action = (value, parameter) => { parameter.Set(value.ToString()); };
+                    break;
+                case StorageType.ElementId:
+                    // No setter is built. Null is cached for ElementId.
+                    break;
+                default:
+                    throw new NotImplementedException("Storage Type not yet implemented on parameter");
+            }
+
+            cached_ValueSetters.Add(storageType, action);
+        }
+
+        private static void CreateCachedGetterForStorageType(StorageType storageType, string unit)
+        {
+            Func<Parameter, object> func = null;
+            switch (storageType)
+            {
+                case StorageType.None:
+                    throw new NotImplementedException("Storage Type not yet implemented on parameter");
+                case StorageType.Integer:
+                    func = (p) => { return p.AsInteger(); };
+                    break;
+                case StorageType.Double:
+                    func = 
+                        (p) =>
+                        {
+
+                            var symbols = new DisplayUnitGenerator();
+                            var unitInfo = symbols.FetchSymbols(p.Definition.GetDataType()).Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+                            // The value read is already in internal units, yet it is passed
+                            // through ConvertToInternalUnits. The unit captured on the first call
+                            // applies to all later Double reads.
+                            return unitInfo != null ? UnitUtils.ConvertToInternalUnits(p.AsDouble(), unitInfo.Item1) : p.AsDouble();
+                        };
+                    break;
+                case StorageType.String:
+                    func = (p) => { return p.AsString(); };
+                    break;
+                case StorageType.ElementId:
+                    // No getter is built. Null is cached for ElementId.
+                    break;
+                default:
+                    throw new NotImplementedException("Storage Type not yet implemented on parameter");
+            }
+
+            cached_ValueGetters.Add(storageType, func);
+        }
+    }
+}

@@ -3,7 +3,6 @@ using Autodesk.Revit.UI;
 using Evleria.Galrolix.TextureGenerator.Commands;
 using Evleria.Galrolix.TextureGenerator.Configuration;
 using Evleria.Galrolix.TextureGenerator.ExposedFunctions;
-using Evleria.Galrolix.TextureGenerator.Services.AuthService;
 using Evleria.Galrolix.TextureGenerator.Services.EventManager;
 using Evleria.Galrolix.TextureGenerator.Services.Mef;
 using Evleria.Galrolix.TextureGenerator.Services.RevitHandlers;

@@ -201,10 +201,10 @@ internal class Addin : IExternalApplication, IDisposable
     {
         try
         {
-            // The container is disposed before the controller is resolved; if that resolve then
-            // throws, the error is logged and Failed is returned.
-            Services.Mef.MefServiceLocator.Instance.GetInstance<CompositionContainer>().Dispose();
+            // The controller is resolved and its socket closed while the container still holds it;
+            // disposing the container then releases every part.
             Services.Mef.MefServiceLocator.Instance.GetInstance<Controllers.IBaseLogicController>().CloseSocket();
+            Services.Mef.MefServiceLocator.Instance.GetInstance<CompositionContainer>().Dispose();
             return Result.Succeeded;
         }
         catch (Exception e)

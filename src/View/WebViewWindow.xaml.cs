@@ -50,9 +50,8 @@ public partial class WebViewWindow : Window
             Directory.CreateDirectory(userDataFolder);
         }
 
-        // Blocking on Result here can deadlock if the creation needs the thread this runs on; the
-        // environment must exist before the control is initialized.
-        env = CoreWebView2Environment.CreateAsync(null, userDataFolder).Result;
+        // The environment must exist before the control is initialized.
+        env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
 
         try
         {
@@ -67,6 +66,11 @@ public partial class WebViewWindow : Window
             await webView.CoreWebView2
             .AddScriptToExecuteOnDocumentCreatedAsync(
                     interactions!.JSObjectName + " = chrome.webview.hostObjects." + interactions!.JSObjectName + " ");
+            // The page is opened only now, so that its script finds the host object.
+            if (DataContext is IWebviewWindowDataContext viewmodel && !string.IsNullOrEmpty(viewmodel.Url))
+            {
+                webView.CoreWebView2.Navigate(viewmodel.Url);
+            }
         }
         catch (Exception ex)
         {

@@ -132,6 +132,9 @@ namespace Autodesk.Revit.UI
 
         public List<RibbonPanel> GetRibbonPanels(string tabName) => Panels(tabName).ToList();
 
+        /// <summary>Every panel of every tab, which Revit shows; the host lists them.</summary>
+        internal IEnumerable<RibbonPanel> AllPanels => tabs.Values.SelectMany(p => p);
+
         private List<RibbonPanel> Panels(string tabName) =>
             tabs.TryGetValue(tabName, out var panels) ? panels : throw new Exceptions.ArgumentException("Tab " + tabName + " does not exist.");
     }
@@ -172,8 +175,11 @@ namespace Autodesk.Revit.UI
     {
         internal ButtonData(string name, string text) : base(name) { Text = text; }
         public string Text { get; set; }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        public ImageSource Image { get => (ImageSource)Images[0]; set => Images[0] = value; }
+        public ImageSource LargeImage { get => (ImageSource)Images[1]; set => Images[1] = value; }
+
+        // Held untyped, so that a button is made without loading WPF until an image is used.
+        internal readonly object[] Images = new object[2];
     }
 
     public class PushButtonData : ButtonData
@@ -218,11 +224,11 @@ namespace Autodesk.Revit.UI
         internal RibbonButton(ButtonData data) : base(data)
         {
             ItemText = data.Text;
-            Image = data.Image;
-            LargeImage = data.LargeImage;
+            data.Images.CopyTo(images, 0);
         }
-        public ImageSource Image { get; set; }
-        public ImageSource LargeImage { get; set; }
+        private readonly object[] images = new object[2];
+        public ImageSource Image { get => (ImageSource)images[0]; set => images[0] = value; }
+        public ImageSource LargeImage { get => (ImageSource)images[1]; set => images[1] = value; }
     }
 
     public class PushButton : RibbonButton

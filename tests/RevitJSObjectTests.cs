@@ -12,8 +12,7 @@ namespace Evleria.Galrolix.TextureGenerator.Tests;
 
 public class RevitJSObjectTests
 {
-    private readonly WebviewWindowDataContext viewmodel =
-        new(new RevitJSObject(new WindowControllerDouble(), null, TestHost.Languages, new RevitExternalEventManager(), null));
+    private readonly WebviewWindowDataContext viewmodel = (WebviewWindowDataContext)TestHost.Resolve<IWebviewWindowDataContext>();
 
     private IRevitJSObject Page => viewmodel.RevitJsObject;
 

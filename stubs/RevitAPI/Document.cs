@@ -16,6 +16,7 @@ namespace Autodesk.Revit.DB
         ALL_MODEL_MANUFACTURER = -1002103,
         PROJECT_NAME = -1006000,
         PROJECT_ADDRESS = -1006001,
+        PROPERTY_SET_KEYWORDS = -1012802,
     }
 
     public enum BuiltInCategory
@@ -262,6 +263,31 @@ namespace Autodesk.Revit.DB
             AddBuiltIn(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer", SpecTypeId.String.Text);
             AddBuiltIn(BuiltInParameter.ALL_MODEL_MODEL, "Model", SpecTypeId.String.Text);
             AddBuiltIn(BuiltInParameter.ALL_MODEL_URL, "URL", SpecTypeId.String.Url);
+            AddBuiltIn(BuiltInParameter.PROPERTY_SET_KEYWORDS, "Keywords", SpecTypeId.String.Text);
+        }
+
+        private Color color = new(127, 127, 127);
+        private string materialClass = string.Empty;
+        private ElementId appearanceAssetId = ElementId.InvalidElementId;
+        private ElementId surfaceForegroundPatternId = ElementId.InvalidElementId;
+        private ElementId thermalAssetId = ElementId.InvalidElementId;
+
+        public Color Color { get => color; set => Modify(() => color = value); }
+        public string MaterialClass { get => materialClass; set => Modify(() => materialClass = value); }
+        public ElementId AppearanceAssetId { get => appearanceAssetId; set => Modify(() => appearanceAssetId = value); }
+        public ElementId SurfaceForegroundPatternId { get => surfaceForegroundPatternId; set => Modify(() => surfaceForegroundPatternId = value); }
+        public ElementId ThermalAssetId => thermalAssetId;
+
+        public void SetMaterialAspectByPropertySet(MaterialAspect aspect, ElementId propertySetId)
+        {
+            if (aspect != MaterialAspect.Thermal) throw new Exceptions.ArgumentException("Only the thermal aspect is held here.");
+            Modify(() => thermalAssetId = propertySetId);
+        }
+
+        private void Modify(Action change)
+        {
+            Document.CheckModifiable();
+            change();
         }
 
         /// <summary>Names are unique among materials: a taken name throws.</summary>

@@ -9,7 +9,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public class Application
+    public partial class Application
     {
         internal Application() { }
 

@@ -22,6 +22,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Area => new("autodesk.spec.aec:area-2.0.0");
         public static ForgeTypeId Volume => new("autodesk.spec.aec:volume-2.0.0");
         public static ForgeTypeId Number => new("autodesk.spec.aec:number-2.0.0");
+        public static ForgeTypeId ThermalConductivity => new("autodesk.spec.aec.energy:thermalConductivity-2.0.0");
 
         public static class String
         {
@@ -47,6 +48,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId CubicMeters => new("autodesk.unit.unit:cubicMeters-1.0.1");
         public static ForgeTypeId CubicFeet => new("autodesk.unit.unit:cubicFeet-1.0.1");
         public static ForgeTypeId General => new("autodesk.unit.unit:general-1.0.1");
+        public static ForgeTypeId WattsPerMeterKelvin => new("autodesk.unit.unit:wattsPerMeterKelvin-1.0.1");
     }
 
     public static class SymbolTypeId
@@ -79,6 +81,7 @@ namespace Autodesk.Revit.DB
             new(SpecTypeId.Volume, UnitTypeId.CubicMeters, 0.3048 * 0.3048 * 0.3048, new[] { (SymbolTypeId.MSup3, "m³") }),
             new(SpecTypeId.Volume, UnitTypeId.CubicFeet, 1.0, new[] { (SymbolTypeId.FtSup3, "ft³") }),
             new(SpecTypeId.Number, UnitTypeId.General, 1.0, Array.Empty<(ForgeTypeId, string)>()),
+            new(SpecTypeId.ThermalConductivity, UnitTypeId.WattsPerMeterKelvin, 0.3048, Array.Empty<(ForgeTypeId, string)>()),
         };
 
         internal static UnitInfo Find(ForgeTypeId unitTypeId) =>

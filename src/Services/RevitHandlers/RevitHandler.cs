@@ -118,3 +118,181 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         public string ProjectId { get; set; }
     }
 }
+
+namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
+{
+    using Evleria.Galrolix.TextureGenerator.Configuration;
+    using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
+    using Evleria.Galrolix.TextureGenerator.Services.EventManager;
+    using Autodesk.Revit.DB.Visual;
+
+    /// <summary>
+    /// Makes and keeps up to date the add-in's materials, each of which holds its texture's id in a
+    /// VDS shared parameter.
+    /// </summary>
+    [Export(typeof(IRevitHandler))]
+    public class RevitHandler : IRevitHandler
+    {
+        internal const string TextureIdParameter = "VDS_TextureId";
+        private const string UnifiedBitmapSchema = "UnifiedBitmapSchema";
+        private readonly IRevitExternalEventManager externalEventManager;
+        private readonly AppConfiguration configuration;
+
+        [ImportingConstructor]
+        public RevitHandler(IRevitExternalEventManager externalEventManager, AppConfiguration configuration)
+        {
+            this.externalEventManager = externalEventManager;
+            this.configuration = configuration;
+        }
+
+        public void CreateNewMaterial(Texture texture)
+        {
+            Run(app =>
+            {
+                Document document = app.ActiveUIDocument.Document;
+                using var transaction = new Transaction(document, "Galrolix: " + texture.Name);
+                transaction.Start();
+                string name = texture.Name;
+                for (int i = 2; !Material.IsNameUnique(document, name); i++)
+                {
+                    name = string.Format("{0} ({1})", texture.Name, i);
+                }
+                var material = (Material)document.GetElement(Material.Create(document, name));
+                ApplyTexture(app, material, texture);
+                transaction.Commit();
+            });
+        }
+
+        /// <summary>
+        /// Runs an action in Revit's API context and waits for it; its error is thrown here.
+        /// </summary>
+        private void Run(Action<UIApplication> action)
+        {
+            var item = new QueueItemAction { ActionToExecute = action };
+            externalEventManager.EnqueueItem(item);
+            item.Completed.WaitOne();
+            item.ReThrowIfNeeded();
+        }
+
+        /// <summary>
+        /// Puts the texture's image, size, colour, pattern, technical values and id on the material
+        /// and its own appearance asset. Needs an open transaction.
+        /// </summary>
+        private void ApplyTexture(UIApplication app, Material material, Texture texture)
+        {
+            Document document = material.Document;
+            var color = new Color(texture.Color.R, texture.Color.G, texture.Color.B);
+            material.Color = color;
+            material.MaterialClass = configuration.MaterialClass;
+
+            if (document.GetElement(material.AppearanceAssetId) is not AppearanceAssetElement assetElement)
+            {
+                Asset library = app.Application.GetAssets(AssetType.Appearance).First(x => x.FindByName(configuration.UnifiedBitmap) != null);
+                assetElement = AppearanceAssetElement.Create(document, material.Name, library);
+                material.AppearanceAssetId = assetElement.Id;
+            }
+            using (var scope = new AppearanceAssetEditScope(document))
+            {
+                Asset asset = scope.Start(assetElement.Id);
+                SetBitmap(asset.FindByName(configuration.UnifiedBitmap), texture);
+                SetBitmap(asset.FindByName(configuration.PatternMap), texture);
+                (asset.FindByName(configuration.Color) as AssetPropertyDoubleArray4d)?.SetValueAsColor(color);
+                (asset.FindByName(configuration.TintColor) as AssetPropertyDoubleArray4d)?.SetValueAsColor(color);
+                if (asset.FindByName(configuration.TintToggle) is AssetPropertyBoolean tint) tint.Value = true;
+                scope.Commit(true);
+            }
+
+            if (texture.BrickLines.Count > 0)
+            {
+                var pattern = new FillPattern(material.Name, FillPatternTarget.Model, FillPatternHostOrientation.ToHost);
+                pattern.SetFillGrids(texture.BrickLines.Select(ToFillGrid).ToList());
+                var patternElement = FillPatternElement.GetFillPatternElementByName(document, FillPatternTarget.Model, material.Name);
+                if (patternElement == null) patternElement = FillPatternElement.Create(document, pattern); else patternElement.SetFillPattern(pattern);
+                material.SurfaceForegroundPatternId = patternElement.Id;
+            }
+
+            var technicalInfo = new VDSTechnicalInfo(texture, configuration);
+            if (!technicalInfo.IsMixture)
+            {
+                var thermal = new ThermalAsset(material.Name, ThermalMaterialType.Solid)
+                {
+                    ThermalConductivity = UnitUtils.ConvertToInternalUnits(technicalInfo.ThermalConductivity, UnitTypeId.WattsPerMeterKelvin),
+                    Density = technicalInfo.Density * configuration.DensityMultiplier,
+                };
+                if (document.GetElement(material.ThermalAssetId) is PropertySetElement propertySet) propertySet.SetThermalAsset(thermal);
+                else material.SetMaterialAspectByPropertySet(MaterialAspect.Thermal, PropertySetElement.Create(document, thermal).Id);
+                material.SetParameterValue(BuiltInParameter.ALL_MODEL_URL.ToString(), technicalInfo.ProductUrl ?? string.Empty);
+                material.SetParameterValue(BuiltInParameter.ALL_MODEL_MODEL.ToString(), technicalInfo.ArticleCode ?? string.Empty);
+            }
+
+            material.SetParameterValue(configuration.Description, configuration.VDSDescription);
+            material.SetParameterValue(configuration.Keyword, configuration.VDSKeywords);
+            material.Category.SetParameterInstanceBinding(TextureIdParameter, SpecTypeId.String.Text, app);
+            material.SetParameterValue(TextureIdParameter, texture.Id.ToString());
+        }
+
+        /// <summary>
+        /// Connects a bitmap of the texture's image to the property, at the texture's real-world size.
+        /// </summary>
+        private void SetBitmap(AssetProperty property, Texture texture)
+        {
+            if (property == null) return;
+            if (property.NumberOfConnectedProperties == 0) property.AddConnectedAsset(UnifiedBitmapSchema);
+            Asset bitmap = property.GetSingleConnectedAsset();
+            ((AssetPropertyString)bitmap.FindByName(configuration.BitMap)).Value = texture.ImagePath;
+            SetDistance(bitmap.FindByName(configuration.ScaleX) as AssetPropertyDistance, texture.Width);
+            SetDistance(bitmap.FindByName(configuration.ScaleY) as AssetPropertyDistance, texture.Height);
+            if (bitmap.FindByName(configuration.ScaleLock) is AssetPropertyBoolean scaleLock) scaleLock.Value = texture.Width == texture.Height;
+            if (bitmap.FindByName(configuration.Rotation) is AssetPropertyDouble rotation) rotation.Value = texture.Rotation;
+        }
+
+        /// <summary>
+        /// A size in millimetres, in the distance's own unit: inches or feet.
+        /// </summary>
+        private void SetDistance(AssetPropertyDistance? distance, double millimetres)
+        {
+            if (distance == null) return;
+            distance.Value = millimetres * (distance.GetUnitTypeId() == UnitTypeId.Inches ? configuration.InchMultiplier : configuration.FeetMultiplier);
+        }
+
+        /// <summary>
+        /// A vertical joint line: drawn for VerticalFill, left out for VerticalUnfill, repeated
+        /// every RepeatX and shifted by OffsetY from one line to the next.
+        /// </summary>
+        private static FillGrid ToFillGrid(BrickLine line)
+        {
+            var grid = new FillGrid
+            {
+                Angle = Math.PI / 2,
+                Origin = new UV(line.StartXFeet, line.StartYFeet),
+                Offset = line.RepeatXFeet,
+                Shift = line.OffsetYFeet,
+            };
+            if (line.VerticalFill > 0 && line.VerticalUnfill > 0)
+            {
+                grid.SetSegments(new List<double> { line.VerticalFill, line.VerticalUnfill });
+            }
+            return grid;
+        }
+
+        public void UpdateTexture(Texture texture, UIApplication app)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> GetProjectId(Locale localeConfig)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> GetProjectWithoutEventManagerId(Locale localConfig, UIApplication app)
+        {
+            throw new NotImplementedException();
+        }
+
+        public InvalidTextures VerifyTextures(Locale localeConfig)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

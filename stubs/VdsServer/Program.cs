@@ -1,0 +1,54 @@
+// Stand-in for the maker's web services, which can't be had here: it serves the textures of its
+// data folder (a JSON file and an image each), the pages that the add-in's windows open, and the
+// endpoints of the update, project and create-texture flows. A texture can be replaced or removed,
+// as the maker would. http://localhost:5080 unless --urls says otherwise; --data names the folder.
+//   dotnet run --project stubs/VdsServer -- [--urls http://127.0.0.1:5080] [--data folder]
+using System.Text.Json.Nodes;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.WebHost.UseUrls(builder.Configuration["urls"] ?? "http://localhost:5080");
+var app = builder.Build();
+var data = Directory.CreateDirectory(app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "textures")).FullName;
+var pages = Path.Combine(AppContext.BaseDirectory, "pages");
+
+string TextureFile(Guid id) => Path.Combine(data, id + ".json");
+
+JsonObject ReadTexture(Guid id) => File.Exists(TextureFile(id)) ? JsonNode.Parse(File.ReadAllText(TextureFile(id))).AsObject() : null;
+
+app.MapGet("/api/textures/{id:guid}", (Guid id, HttpRequest request) =>
+{
+    var texture = ReadTexture(id);
+    if (texture == null) return Results.NotFound();
+    texture["Id"] = id;
+    texture["ImageUrl"] = $"{request.Scheme}://{request.Host}/api/textures/{id}/image";
+    return Results.Text(texture.ToJsonString(), "application/json");
+});
+
+app.MapGet("/api/textures/{id:guid}/image", (Guid id) =>
+    File.Exists(Path.Combine(data, id + ".png")) ? Results.File(Path.Combine(data, id + ".png"), "image/png") : Results.NotFound());
+
+// The maker's side of a change: a replaced texture gets the next version, and its image when one is sent.
+app.MapPut("/api/textures/{id:guid}", async (Guid id, HttpRequest request) =>
+{
+    var texture = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()).AsObject();
+    texture["Version"] = (ReadTexture(id)?["Version"]?.GetValue<int>() ?? 0) + 1;
+    if (texture["Image"] is JsonValue image)
+    {
+        File.WriteAllBytes(Path.Combine(data, id + ".png"), Convert.FromBase64String(image.GetValue<string>()));
+        texture.Remove("Image");
+    }
+    File.WriteAllText(TextureFile(id), texture.ToJsonString());
+    return Results.Ok(new { Id = id, Version = texture["Version"].GetValue<int>() });
+});
+
+app.MapDelete("/api/textures/{id:guid}", (Guid id) =>
+{
+    if (!File.Exists(TextureFile(id))) return Results.NotFound();
+    File.Delete(TextureFile(id));
+    return Results.NoContent();
+});
+
+app.MapGet("/pages/{name}", (string name) =>
+    File.Exists(Path.Combine(pages, Path.GetFileName(name))) ? Results.File(Path.Combine(pages, Path.GetFileName(name)), "text/html") : Results.NotFound());
+
+app.Run();

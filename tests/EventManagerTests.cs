@@ -7,6 +7,7 @@ namespace Evleria.Galrolix.TextureGenerator.Tests;
 public class EventManagerTests
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+    private readonly UIApplication app = TestHost.App;
     private readonly RevitExternalEventManager manager = new();
 
     [Fact]
@@ -23,7 +24,7 @@ public class EventManagerTests
         Assert.All(items, i => Assert.True(i.Completed.WaitOne(Wait)));
         Assert.True(function.Completed.WaitOne(Wait));
         Assert.Equal(new[] { 1, 2, 3 }, seen.Select(s => s.Item1));
-        Assert.All(seen, s => Assert.Same(TestHost.App, s.Item2));
+        Assert.All(seen, s => Assert.Same(app, s.Item2));
         Assert.Equal(42, function.Result);
     }
 

@@ -48,7 +48,16 @@ app.MapDelete("/api/textures/{id:guid}", (Guid id) =>
     return Results.NoContent();
 });
 
+// Of the textures a document holds, at the versions it fetched: those removed here, and those replaced since.
+app.MapPost("/api/textures/verify", (List<TextureVersion> textures) => new
+{
+    Removed = textures.Where(t => ReadTexture(t.Id) == null).Select(t => t.Id),
+    Changed = textures.Where(t => ReadTexture(t.Id)?["Version"]?.GetValue<int>() > t.Version).Select(t => t.Id),
+});
+
 app.MapGet("/pages/{name}", (string name) =>
     File.Exists(Path.Combine(pages, Path.GetFileName(name))) ? Results.File(Path.Combine(pages, Path.GetFileName(name)), "text/html") : Results.NotFound());
 
 app.Run();
+
+record TextureVersion(Guid Id, int Version);

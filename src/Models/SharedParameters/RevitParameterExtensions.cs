@@ -28,11 +28,11 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
         /// </summary>
         private static ISharedParameters spf = null;
         /// <summary>
-        /// Setters and getters are cached per StorageType for the process lifetime. The getter
-        /// cache keeps whichever unit was passed on the first call for that storage type.
+        /// Setters and getters are cached per StorageType for the process lifetime; a getter takes
+        /// the display unit on each call.
         /// </summary>
         private static Dictionary<StorageType, Action<object, Parameter>> cached_ValueSetters = new Dictionary<StorageType, Action<object, Parameter>>();
-        private static Dictionary<StorageType, Func<Parameter, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, object>>();
+        private static Dictionary<StorageType, Func<Parameter, string, object>> cached_ValueGetters = new Dictionary<StorageType, Func<Parameter, string, object>>();
 
         /// <summary>
         /// Binds the named parameter as a type parameter to one category, extending an existing
@@ -231,12 +231,12 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
 
             if (!cached_ValueGetters.ContainsKey(eles.StorageType))
             {
-                CreateCachedGetterForStorageType(eles.StorageType, unit);
+                CreateCachedGetterForStorageType(eles.StorageType);
             }
 
-            // For ElementId the cached function is null and this call throws. A null string value
-            // from AsString also throws here, on ToString.
-            return cached_ValueGetters[eles.StorageType].Invoke(eles).ToString();
+            // For ElementId the cached function is null and this call throws. A string parameter
+            // without a value gives null.
+            return cached_ValueGetters[eles.StorageType].Invoke(eles, unit)?.ToString();
         }
 
         /// <summary>
@@ -379,31 +379,30 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
             cached_ValueSetters.Add(storageType, action);
         }
 
-        private static void CreateCachedGetterForStorageType(StorageType storageType, string unit)
+        private static void CreateCachedGetterForStorageType(StorageType storageType)
         {
-            Func<Parameter, object> func = null;
+            Func<Parameter, string, object> func = null;
             switch (storageType)
             {
                 case StorageType.None:
                     throw new NotImplementedException("Storage Type not yet implemented on parameter");
                 case StorageType.Integer:
-                    func = (p) => { return p.AsInteger(); };
+                    func = (p, unit) => { return p.AsInteger(); };
                     break;
                 case StorageType.Double:
                     func = 
-                        (p) =>
+                        (p, unit) =>
                         {
 
                             var symbols = new DisplayUnitGenerator();
                             var unitInfo = symbols.FetchSymbols(p.Definition.GetDataType()).Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-                            // The value read is already in internal units, yet it is passed
-                            // through ConvertToInternalUnits. The unit captured on the first call
-                            // applies to all later Double reads.
-                            return unitInfo != null ? UnitUtils.ConvertToInternalUnits(p.AsDouble(), unitInfo.Item1) : p.AsDouble();
+                            // The value read is in internal units; it is given in the named display
+                            // unit when that unit is valid for the parameter's spec.
+                            return unitInfo != null ? UnitUtils.ConvertFromInternalUnits(p.AsDouble(), unitInfo.Item1) : p.AsDouble();
                         };
                     break;
                 case StorageType.String:
-                    func = (p) => { return p.AsString(); };
+                    func = (p, unit) => { return p.AsString(); };
                     break;
                 case StorageType.ElementId:
                     // No getter is built. Null is cached for ElementId.

@@ -108,6 +108,24 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         }
     }
 
+    /// <summary>
+    /// A texture as the document holds it, which the server compares with its own.
+    /// </summary>
+    public class TextureVersion
+    {
+        public string Id { get; set; }
+        public int Version { get; set; }
+    }
+
+    /// <summary>
+    /// The server's answer about a document's textures: those it no longer holds and those changed.
+    /// </summary>
+    public class VerifyResponse
+    {
+        public List<string> Removed { get; set; } = new();
+        public List<string> Changed { get; set; } = new();
+    }
+
     public class MaterialWithElements
     {
         public Material? Material { get; set; }
@@ -125,6 +143,7 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
     using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
     using Evleria.Galrolix.TextureGenerator.Services.EventManager;
     using Autodesk.Revit.DB.Visual;
+    using System.Net.Http.Json;
 
     /// <summary>
     /// Makes and keeps up to date the add-in's materials, each of which holds its texture's id in a
@@ -134,6 +153,8 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
     public class RevitHandler : IRevitHandler
     {
         internal const string TextureIdParameter = "VDS_TextureId";
+        internal const string TextureVersionParameter = "VDS_TextureVersion";
+        private static readonly HttpClient http = new();
         private const string UnifiedBitmapSchema = "UnifiedBitmapSchema";
         private readonly IRevitExternalEventManager externalEventManager;
         private readonly AppConfiguration configuration;
@@ -229,6 +250,20 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
             material.SetParameterValue(configuration.Keyword, configuration.VDSKeywords);
             material.Category.SetParameterInstanceBinding(TextureIdParameter, SpecTypeId.String.Text, app);
             material.SetParameterValue(TextureIdParameter, texture.Id.ToString());
+            material.Category.SetParameterInstanceBinding(TextureVersionParameter, SpecTypeId.Int.Integer, app);
+            material.SetParameterValue(TextureVersionParameter, texture.Version);
+        }
+
+        /// <summary>
+        /// The document's materials that hold a texture id, with that id and the version fetched.
+        /// </summary>
+        private static List<(Material Material, string Id, int Version)> TextureMaterials(Document document)
+        {
+            return new FilteredElementCollector(document).OfClass(typeof(Material)).Cast<Material>()
+                .Select(m => (Material: m, Id: m.GetParameterValue(TextureIdParameter, null), Version: m.GetParameterValue(TextureVersionParameter, null)))
+                .Where(m => !string.IsNullOrEmpty(m.Id))
+                .Select(m => (m.Material, m.Id, int.TryParse(m.Version, out int version) ? version : 0))
+                .ToList();
         }
 
         /// <summary>
@@ -275,9 +310,20 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
             return grid;
         }
 
+        /// <summary>
+        /// Puts the texture on each material that has it; each keeps its name and element id. Runs
+        /// in Revit's API context.
+        /// </summary>
         public void UpdateTexture(Texture texture, UIApplication app)
         {
-            throw new NotImplementedException();
+            Document document = app.ActiveUIDocument.Document;
+            using var transaction = new Transaction(document, "Galrolix: " + texture.Name);
+            transaction.Start();
+            foreach (var material in TextureMaterials(document).Where(m => m.Id == texture.Id.ToString()))
+            {
+                ApplyTexture(app, material.Material, texture);
+            }
+            transaction.Commit();
         }
 
         public Task<string> GetProjectId(Locale localeConfig)
@@ -290,9 +336,34 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Asks the server about the document's textures, updates those it changed and names the
+        /// materials whose texture it no longer holds.
+        /// </summary>
         public InvalidTextures VerifyTextures(Locale localeConfig)
         {
-            throw new NotImplementedException();
+            var item = new QueueItemFunction<InvalidTextures>
+            {
+                FunctionToExecute = (app, ct) =>
+                {
+                    var materials = TextureMaterials(app.ActiveUIDocument.Document);
+                    if (materials.Count == 0) return new InvalidTextures(new List<string>(), new List<string>());
+
+                    var request = materials.Select(m => new TextureVersion { Id = m.Id, Version = m.Version }).DistinctBy(m => m.Id).ToList();
+                    var response = http.PostAsJsonAsync(localeConfig.UpdateTextureUrl, request).GetAwaiter().GetResult();
+                    var answer = response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<VerifyResponse>().GetAwaiter().GetResult();
+                    var downloadHandler = Mef.MefServiceLocator.Instance.GetInstance<IVDSDownloadHandler>();
+                    foreach (var id in answer.Changed)
+                    {
+                        downloadHandler.UpdateMaterial(localeConfig.DownloadTextureEndpoint + id, app);
+                    }
+                    return new InvalidTextures(materials.Where(m => answer.Removed.Contains(m.Id)).Select(m => m.Material.Name).ToList(), answer.Changed);
+                }
+            };
+            externalEventManager.EnqueueItem(item);
+            item.Completed.WaitOne();
+            item.ReThrowIfNeeded();
+            return item.Result;
         }
     }
 }

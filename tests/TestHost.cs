@@ -6,6 +6,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Evleria.Galrolix.TextureGenerator.Configuration;
+using Evleria.Galrolix.TextureGenerator.Controllers;
 using Evleria.Galrolix.TextureGenerator.ExposedFunctions;
 using Evleria.Galrolix.TextureGenerator.Models;
 using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
@@ -37,7 +38,7 @@ internal static class TestHost
     public static readonly WindowControllerDouble Windows = new();
     public static readonly CompositionContainer Container = new(new TypeCatalog(
         typeof(RevitJSObject), typeof(WebviewWindowDataContext), typeof(RevitExternalEventManager),
-        typeof(RevitHandler), typeof(VDSDownloadHandler)));
+        typeof(RevitHandler), typeof(VDSDownloadHandler), typeof(BaseLogicController)));
 
     static TestHost()
     {

@@ -17,6 +17,8 @@ namespace Autodesk.Revit.DB
         PROJECT_NAME = -1006000,
         PROJECT_ADDRESS = -1006001,
         PROPERTY_SET_KEYWORDS = -1012802,
+        HOST_AREA_COMPUTED = -1012805,
+        HOST_VOLUME_COMPUTED = -1012806,
     }
 
     public enum BuiltInCategory
@@ -24,6 +26,7 @@ namespace Autodesk.Revit.DB
         INVALID = -1,
         OST_Materials = -2000700,
         OST_ProjectInformation = -2003101,
+        OST_Walls = -2000011,
     }
 
     public class APIObject : IDisposable
@@ -84,6 +87,7 @@ namespace Autodesk.Revit.DB
         {
             [BuiltInCategory.OST_Materials] = new Category(BuiltInCategory.OST_Materials, "Materials"),
             [BuiltInCategory.OST_ProjectInformation] = new Category(BuiltInCategory.OST_ProjectInformation, "Project Information"),
+            [BuiltInCategory.OST_Walls] = new Category(BuiltInCategory.OST_Walls, "Walls"),
         };
         private long nextId = 100000;
         internal Transaction OpenTransaction;
@@ -94,7 +98,10 @@ namespace Autodesk.Revit.DB
             PathName = pathName;
             ParameterBindings = new BindingMap(this);
             ProjectInformation = AddElement(new ProjectInfo(this));
+            SiteLocation = AddElement(new SiteLocation(this));
         }
+
+        public SiteLocation SiteLocation { get; }
 
         public ApplicationServices.Application Application { get; }
         public string PathName { get; }
@@ -224,6 +231,10 @@ namespace Autodesk.Revit.DB
         public Parameter LookupParameter(string name) =>
             Parameters.OfType<Parameter>().FirstOrDefault(p => p.Definition.Name == name);
 
+        public virtual ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
+
+        public virtual double GetMaterialArea(ElementId materialId, bool usePaintMaterial) => 0.0;
+
         public ExtensibleStorage.Entity GetEntity(ExtensibleStorage.Schema schema) =>
             entities.TryGetValue(schema.GUID, out var entity) ? new ExtensibleStorage.Entity(entity) : new ExtensibleStorage.Entity();
 
@@ -302,5 +313,40 @@ namespace Autodesk.Revit.DB
 
         public static bool IsNameUnique(Document document, string name) =>
             !document.Elements.OfType<Material>().Any(m => string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
+    }
+}
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>The project's place on earth; angles in radians.</summary>
+    public class SiteLocation : Element
+    {
+        internal SiteLocation(Document document) : base(document, BuiltInCategory.INVALID) { }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+    }
+
+    /// <summary>
+    /// A wall with its computed area and volume and the area that each material covers, in internal
+    /// units. Revit computes these from the geometry; the host and the tests give them.
+    /// </summary>
+    public class Wall : Element
+    {
+        private readonly Dictionary<ElementId, double> materialAreas;
+
+        internal Wall(Document document, double area, double volume, Dictionary<ElementId, double> materialAreas) : base(document, BuiltInCategory.OST_Walls)
+        {
+            this.materialAreas = materialAreas;
+            SetName("Wall");
+            AddBuiltIn(BuiltInParameter.HOST_AREA_COMPUTED, "Area", SpecTypeId.Area).SetComputed(area);
+            AddBuiltIn(BuiltInParameter.HOST_VOLUME_COMPUTED, "Volume", SpecTypeId.Volume).SetComputed(volume);
+        }
+
+        internal static Wall Create(Document document, double area, double volume, Dictionary<ElementId, double> materialAreas) =>
+            document.AddElement(new Wall(document, area, volume, materialAreas));
+
+        public override ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => materialAreas.Keys.ToList();
+
+        public override double GetMaterialArea(ElementId materialId, bool usePaintMaterial) => materialAreas.TryGetValue(materialId, out var area) ? area : 0.0;
     }
 }

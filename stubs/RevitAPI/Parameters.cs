@@ -64,10 +64,20 @@ namespace Autodesk.Revit.DB
             return UnitUtils.GetValidUnits(spec)[0];
         }
 
+        public override bool IsReadOnly => computed;
+        private bool computed;
+
+        /// <summary>A value that Revit computes, such as an area: read-only to the API.</summary>
+        internal void SetComputed(object newValue)
+        {
+            value = newValue;
+            computed = true;
+        }
+
         private bool Store(StorageType type, object newValue)
         {
             Element.Document.CheckModifiable();
-            if (type != StorageType) return false;
+            if (type != StorageType || computed) return false;
             value = newValue;
             return true;
         }

@@ -55,6 +55,38 @@ app.MapPost("/api/textures/verify", (List<TextureVersion> textures) => new
     Changed = textures.Where(t => ReadTexture(t.Id)?["Version"]?.GetValue<int>() > t.Version).Select(t => t.Id),
 });
 
+// Each project that is posted is stored under a new id; its services page is built from it.
+var projects = new System.Collections.Concurrent.ConcurrentDictionary<Guid, JsonObject>();
+
+app.MapPost("/api/projects", (JsonObject project) =>
+{
+    var id = Guid.NewGuid();
+    projects[id] = project;
+    return new { ProjectId = id.ToString() };
+});
+
+app.MapGet("/api/services/{id:guid}", (Guid id, HttpRequest request) =>
+    projects.ContainsKey(id) ? Results.Text($"{request.Scheme}://{request.Host}/services/{id}") : Results.NotFound());
+
+app.MapGet("/services/{id:guid}", (Guid id) =>
+{
+    if (!projects.TryGetValue(id, out var project)) return Results.NotFound();
+    string Html(JsonNode node) => System.Net.WebUtility.HtmlEncode(node is JsonValue value && value.TryGetValue(out double number)
+        ? number.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture) : node?.ToString() ?? "");
+    var page = new System.Text.StringBuilder($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>Services</title></head><body>" +
+        $"<h1>{Html(project["ProjectName"])}</h1><p>{Html(project["Address"])} ({Html(project["Latitude"])}°, {Html(project["Longitude"])}°)</p>" +
+        $"<p>Total area {Html(project["TotalArea"])} m², total volume {Html(project["TotalVolume"])} m³</p>");
+    foreach (var used in project["Textures"]?.AsArray() ?? new JsonArray())
+    {
+        var texture = ReadTexture(used["TextureId"].GetValue<Guid>());
+        page.Append($"<h2>{Html(texture?["Name"] ?? used["TextureId"])}</h2><p>{Html(used["Area"])} m²</p><ul>");
+        foreach (var article in texture?["ArticleMix"]?.AsArray() ?? new JsonArray())
+            page.Append($"<li><a href=\"{Html(article["ProductUrl"])}\">{Html(article["ArticleCode"])}</a></li>");
+        page.Append("</ul>");
+    }
+    return Results.Content(page.Append("</body></html>").ToString(), "text/html");
+});
+
 app.MapGet("/pages/{name}", (string name) =>
     File.Exists(Path.Combine(pages, Path.GetFileName(name))) ? Results.File(Path.Combine(pages, Path.GetFileName(name)), "text/html") : Results.NotFound());
 

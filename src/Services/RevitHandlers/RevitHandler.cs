@@ -143,6 +143,7 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
     using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
     using Evleria.Galrolix.TextureGenerator.Services.EventManager;
     using Autodesk.Revit.DB.Visual;
+    using System.IO;
     using System.Net.Http.Json;
 
     /// <summary>
@@ -326,14 +327,61 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
             transaction.Commit();
         }
 
+        /// <summary>
+        /// Sends the active document's project data, collected through the external event manager,
+        /// and gives the project id that the server answers.
+        /// </summary>
         public Task<string> GetProjectId(Locale localeConfig)
         {
-            throw new NotImplementedException();
+            var item = new QueueItemFunction<VdsProjectData> { FunctionToExecute = (app, ct) => CollectProject(app.ActiveUIDocument.Document) };
+            externalEventManager.EnqueueItem(item);
+            item.Completed.WaitOne();
+            item.ReThrowIfNeeded();
+            return PostProject(localeConfig, item.Result);
         }
 
+        /// <summary>
+        /// As GetProjectId, for a caller in Revit's API context: the data is collected before
+        /// anything is awaited.
+        /// </summary>
         public Task<string> GetProjectWithoutEventManagerId(Locale localConfig, UIApplication app)
         {
-            throw new NotImplementedException();
+            return PostProject(localConfig, CollectProject(app.ActiveUIDocument.Document));
+        }
+
+        private static async Task<string> PostProject(Locale locale, VdsProjectData project)
+        {
+            var response = (await http.PostAsJsonAsync(locale.ProjectDataEndpoint, project)).EnsureSuccessStatusCode();
+            return (await response.Content.ReadFromJsonAsync<ProjectResponse>()).ProjectId;
+        }
+
+        /// <summary>
+        /// The project's name, address, file and place, the model's total area (m²) and volume (m³),
+        /// and the area that each of the add-in's textures covers.
+        /// </summary>
+        private static VdsProjectData CollectProject(Document document)
+        {
+            var elements = new FilteredElementCollector(document).ToElements();
+            return new VdsProjectData
+            {
+                ProjectName = document.ProjectInformation.GetParameterValue(BuiltInParameter.PROJECT_NAME.ToString(), null),
+                Address = document.ProjectInformation.GetParameterValue(BuiltInParameter.PROJECT_ADDRESS.ToString(), null),
+                FileName = Path.GetFileName(document.PathName),
+                Longitude = (int)(document.SiteLocation.Longitude * 180 / Math.PI),
+                Latitude = (int)(document.SiteLocation.Latitude * 180 / Math.PI),
+                TotalArea = SquareMeters(elements.Sum(e => e.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED)?.AsDouble() ?? 0)),
+                TotalVolume = UnitUtils.ConvertFromInternalUnits(elements.Sum(e => e.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED)?.AsDouble() ?? 0), UnitTypeId.CubicMeters),
+                Textures = TextureMaterials(document).Select(t => new VdsTextureData
+                {
+                    TextureId = Guid.Parse(t.Id),
+                    Area = SquareMeters(elements.Sum(e => e.GetMaterialArea(t.Material.Id, false))),
+                }).ToList(),
+            };
+        }
+
+        private static double SquareMeters(double squareFeet)
+        {
+            return UnitUtils.ConvertFromInternalUnits(squareFeet, UnitTypeId.SquareMeters);
         }
 
         /// <summary>

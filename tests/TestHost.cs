@@ -47,6 +47,9 @@ internal static class TestHost
         AttributedModelServices.ComposeExportedValue(Container, Configuration);
         AttributedModelServices.ComposeExportedValue<IWindowController>(Container, Windows);
         AttributedModelServices.ComposeExportedValue<IThreadDispatcher>(Container, new ThreadDispatcherDouble());
+        AttributedModelServices.ComposeExportedValue(Container, Container);
+        AttributedModelServices.ComposeExportedValue(Container, "REVITUIAPP", ControlledApplication);
+        AttributedModelServices.ComposeExportedValue(Container, "UPLOADEDVDSFILES", new Dictionary<string, string>());
         MefServiceLocator.Initiate(Container);
         MefServiceLocator.Instance.RegisterServiceByInstance<ISharedParameters>(
             new SharedParameters(new FileInfo(Path.Combine(Folder, "Galrolix_Revit_Shared_Parameters.txt")), ControlledApplication));

@@ -11,7 +11,10 @@ using Evleria.Galrolix.TextureGenerator.Services.WebviewCallbacks;
 using Evleria.Galrolix.TextureGenerator.Services.WindowController;
 using Evleria.Galrolix.TextureGenerator.ViewModel;
 using System.ComponentModel.Composition;
+using System.Diagnostics;
 using System.Net.Http;
+using System.Net.WebSockets;
+using System.Text;
 
 namespace Evleria.Galrolix.TextureGenerator.Controllers
 {
@@ -24,26 +27,78 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         private static readonly Guid ConsentSchema = new Guid("{77D5337E-CE8B-4701-81AA-31343FF64A34}");
         private static readonly HttpClient http = new();
         private readonly IRevitHandler revitHandler;
+        private readonly IVDSDownloadHandler downloadHandler;
         private readonly IWindowController windowController;
         private readonly LanguageConfiguration config;
-        private string projectId;
+        private readonly AppConfiguration configuration;
+        private ClientWebSocket? socket;
 
         [ImportingConstructor]
-        public BaseLogicController(IRevitHandler revitHandler, IWindowController windowController, LanguageConfiguration config)
+        public BaseLogicController(IRevitHandler revitHandler, IVDSDownloadHandler downloadHandler, IWindowController windowController,
+            LanguageConfiguration config, AppConfiguration configuration)
         {
             this.revitHandler = revitHandler;
+            this.downloadHandler = downloadHandler;
             this.windowController = windowController;
             this.config = config;
+            this.configuration = configuration;
         }
+
+        /// <summary>
+        /// The id that the server gave the project last sent.
+        /// </summary>
+        internal string ProjectId { get; private set; }
 
         private Locale CurrentLocale
         {
             get { return config.Locales.FirstOrDefault(y => y.LanguageCode == Properties.Settings.Default.LanguageCode) ?? config.Locales.First(); }
         }
 
-        public Task Run(UIApplication commandData, bool openWebsite = true)
+        /// <summary>
+        /// Sends the project, opens the texture website for it when asked, and keeps one socket open
+        /// on which the website's new textures for this project arrive.
+        /// </summary>
+        public async Task Run(UIApplication commandData, bool openWebsite = true)
         {
-            throw new NotImplementedException();
+            // Collected in the command's API context, before anything is awaited.
+            ProjectId = await revitHandler.GetProjectWithoutEventManagerId(CurrentLocale, commandData);
+            if (openWebsite)
+            {
+                Process.Start(new ProcessStartInfo(CurrentLocale.TextureWebsiteUrl + ProjectId) { UseShellExecute = true });
+            }
+            CloseSocket();
+            var opened = new ClientWebSocket();
+            await opened.ConnectAsync(new Uri(configuration.VDSSocketUrl + ProjectId), CancellationToken.None);
+            socket = opened;
+            _ = Task.Run(() => Listen(opened, commandData));
+        }
+
+        /// <summary>
+        /// Each message is the id of a texture to download, until the socket closes.
+        /// </summary>
+        private async Task Listen(ClientWebSocket opened, UIApplication commandData)
+        {
+            var buffer = new byte[4096];
+            try
+            {
+                while (opened.State == WebSocketState.Open)
+                {
+                    var message = new StringBuilder();
+                    WebSocketReceiveResult result;
+                    do
+                    {
+                        result = await opened.ReceiveAsync(buffer, CancellationToken.None);
+                        message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                    }
+                    while (!result.EndOfMessage);
+                    if (result.MessageType == WebSocketMessageType.Close) break;
+                    DownloadTexture(message.ToString(), commandData);
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceInformation("Texture socket closed: " + ex.Message);
+            }
         }
 
         /// <summary>
@@ -51,7 +106,7 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         /// </summary>
         public async Task RunServices(UIApplication comdata)
         {
-            projectId = await revitHandler.GetProjectWithoutEventManagerId(CurrentLocale, comdata);
+            ProjectId = await revitHandler.GetProjectWithoutEventManagerId(CurrentLocale, comdata);
             IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
             vm.Url = await CallServices();
             windowController.OpenWebviewWindow("window", vm, false, true);
@@ -62,16 +117,34 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         /// </summary>
         public Task<string> CallServices()
         {
-            return http.GetStringAsync(CurrentLocale.ServicesEndpoint + projectId);
+            return http.GetStringAsync(CurrentLocale.ServicesEndpoint + ProjectId);
         }
 
         public void CloseSocket()
         {
+            socket?.Abort();
+            socket?.Dispose();
+            socket = null;
         }
 
+        /// <summary>
+        /// Makes the texture's material, then tells the user in the confirm window whether it worked.
+        /// </summary>
         public void DownloadTexture(string id, UIApplication commandData)
         {
-            throw new NotImplementedException();
+            IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
+            try
+            {
+                downloadHandler.CreateNewMaterial(CurrentLocale.DownloadTextureEndpoint + id);
+                vm.Message = CurrentLocale.Import_Success;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(ex.Message);
+                vm.Message = CurrentLocale.Import_ErrorDownload_Text;
+            }
+            vm.Url = configuration.UrlConfirm;
+            windowController.OpenWebviewWindow("window", vm, false, true);
         }
 
         /// <summary>

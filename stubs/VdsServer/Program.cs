@@ -27,19 +27,20 @@ app.MapGet("/api/textures/{id:guid}", (Guid id, HttpRequest request) =>
 app.MapGet("/api/textures/{id:guid}/image", (Guid id) =>
     File.Exists(Path.Combine(data, id + ".png")) ? Results.File(Path.Combine(data, id + ".png"), "image/png") : Results.NotFound());
 
-// The maker's side of a change: a replaced texture gets the next version, and its image when one is sent.
-app.MapPut("/api/textures/{id:guid}", async (Guid id, HttpRequest request) =>
+// A texture is stored with the next version, and with its image (base64 in "Image"), else a blank one.
+int SaveTexture(Guid id, JsonObject texture)
 {
-    var texture = JsonNode.Parse(await new StreamReader(request.Body).ReadToEndAsync()).AsObject();
     texture["Version"] = (ReadTexture(id)?["Version"]?.GetValue<int>() ?? 0) + 1;
-    if (texture["Image"] is JsonValue image)
-    {
-        File.WriteAllBytes(Path.Combine(data, id + ".png"), Convert.FromBase64String(image.GetValue<string>()));
-        texture.Remove("Image");
-    }
+    var image = texture["Image"]?.GetValue<string>() ?? Convert.ToBase64String(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "pages", "blank.png")));
+    File.WriteAllBytes(Path.Combine(data, id + ".png"), Convert.FromBase64String(image));
+    texture.Remove("Image");
     File.WriteAllText(TextureFile(id), texture.ToJsonString());
-    return Results.Ok(new { Id = id, Version = texture["Version"].GetValue<int>() });
-});
+    return texture["Version"].GetValue<int>();
+}
+
+// The maker's side of a change: a replaced texture gets the next version.
+app.MapPut("/api/textures/{id:guid}", async (Guid id, HttpRequest request) =>
+    Results.Ok(new { Id = id, Version = SaveTexture(id, (await JsonNode.ParseAsync(request.Body)).AsObject()) }));
 
 app.MapDelete("/api/textures/{id:guid}", (Guid id) =>
 {
@@ -86,6 +87,44 @@ app.MapGet("/services/{id:guid}", (Guid id) =>
     }
     return Results.Content(page.Append("</body></html>").ToString(), "text/html");
 });
+
+// The website's part: a texture created for a project is stored, and its id sent to that project's sockets.
+var sockets = new System.Collections.Concurrent.ConcurrentDictionary<System.Net.WebSockets.WebSocket, string>();
+app.UseWebSockets();
+
+app.Map("/ws/{project}", async (string project, HttpContext context) =>
+{
+    if (!context.WebSockets.IsWebSocketRequest) return Results.BadRequest();
+    var socket = await context.WebSockets.AcceptWebSocketAsync();
+    sockets[socket] = project;
+    try
+    {
+        while (socket.State == System.Net.WebSockets.WebSocketState.Open) await socket.ReceiveAsync(new byte[256], default);
+    }
+    catch (System.Net.WebSockets.WebSocketException) { }
+    sockets.TryRemove(socket, out _);
+    return Results.Empty;
+});
+
+app.MapPost("/api/relay/{project}", async (string project, HttpRequest request) =>
+{
+    var id = Guid.NewGuid();
+    SaveTexture(id, (await JsonNode.ParseAsync(request.Body)).AsObject());
+    int delivered = 0;
+    foreach (var socket in sockets.Where(s => s.Value == project).Select(s => s.Key))
+    {
+        try
+        {
+            await socket.SendAsync(System.Text.Encoding.UTF8.GetBytes(id.ToString()), System.Net.WebSockets.WebSocketMessageType.Text, true, default);
+            delivered++;
+        }
+        catch (Exception) { sockets.TryRemove(socket, out _); }
+    }
+    return new { Id = id, Delivered = delivered };
+});
+
+app.MapGet("/create/{project}", (string project) => Results.Content(
+    File.ReadAllText(Path.Combine(pages, "create.html")).Replace("{project}", System.Net.WebUtility.HtmlEncode(project)), "text/html"));
 
 app.MapGet("/pages/{name}", (string name) =>
     File.Exists(Path.Combine(pages, Path.GetFileName(name))) ? Results.File(Path.Combine(pages, Path.GetFileName(name)), "text/html") : Results.NotFound());

@@ -182,18 +182,20 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
                 var material = (Material)document.GetElement(Material.Create(document, name));
                 ApplyTexture(app, material, texture);
                 transaction.Commit();
+                return material.Id;
             });
         }
 
         /// <summary>
-        /// Runs an action in Revit's API context and waits for it; its error is thrown here.
+        /// Runs a function in Revit's API context and waits for its result; its error is thrown here.
         /// </summary>
-        private void Run(Action<UIApplication> action)
+        private T Run<T>(Func<UIApplication, T> function)
         {
-            var item = new QueueItemAction { ActionToExecute = action };
+            var item = new QueueItemFunction<T> { FunctionToExecute = (app, ct) => function(app) };
             externalEventManager.EnqueueItem(item);
             item.Completed.WaitOne();
             item.ReThrowIfNeeded();
+            return item.Result;
         }
 
         /// <summary>
@@ -333,11 +335,7 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         /// </summary>
         public Task<string> GetProjectId(Locale localeConfig)
         {
-            var item = new QueueItemFunction<VdsProjectData> { FunctionToExecute = (app, ct) => CollectProject(app.ActiveUIDocument.Document) };
-            externalEventManager.EnqueueItem(item);
-            item.Completed.WaitOne();
-            item.ReThrowIfNeeded();
-            return PostProject(localeConfig, item.Result);
+            return PostProject(localeConfig, Run(app => CollectProject(app.ActiveUIDocument.Document)));
         }
 
         /// <summary>
@@ -390,28 +388,21 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         /// </summary>
         public InvalidTextures VerifyTextures(Locale localeConfig)
         {
-            var item = new QueueItemFunction<InvalidTextures>
+            return Run(app =>
             {
-                FunctionToExecute = (app, ct) =>
-                {
-                    var materials = TextureMaterials(app.ActiveUIDocument.Document);
-                    if (materials.Count == 0) return new InvalidTextures(new List<string>(), new List<string>());
+                var materials = TextureMaterials(app.ActiveUIDocument.Document);
+                if (materials.Count == 0) return new InvalidTextures(new List<string>(), new List<string>());
 
-                    var request = materials.Select(m => new TextureVersion { Id = m.Id, Version = m.Version }).DistinctBy(m => m.Id).ToList();
-                    var response = http.PostAsJsonAsync(localeConfig.UpdateTextureUrl, request).GetAwaiter().GetResult();
-                    var answer = response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<VerifyResponse>().GetAwaiter().GetResult();
-                    var downloadHandler = Mef.MefServiceLocator.Instance.GetInstance<IVDSDownloadHandler>();
-                    foreach (var id in answer.Changed)
-                    {
-                        downloadHandler.UpdateMaterial(localeConfig.DownloadTextureEndpoint + id, app);
-                    }
-                    return new InvalidTextures(materials.Where(m => answer.Removed.Contains(m.Id)).Select(m => m.Material.Name).ToList(), answer.Changed);
+                var request = materials.Select(m => new TextureVersion { Id = m.Id, Version = m.Version }).DistinctBy(m => m.Id).ToList();
+                var response = http.PostAsJsonAsync(localeConfig.UpdateTextureUrl, request).GetAwaiter().GetResult();
+                var answer = response.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<VerifyResponse>().GetAwaiter().GetResult();
+                var downloadHandler = Mef.MefServiceLocator.Instance.GetInstance<IVDSDownloadHandler>();
+                foreach (var id in answer.Changed)
+                {
+                    downloadHandler.UpdateMaterial(localeConfig.DownloadTextureEndpoint + id, app);
                 }
-            };
-            externalEventManager.EnqueueItem(item);
-            item.Completed.WaitOne();
-            item.ReThrowIfNeeded();
-            return item.Result;
+                return new InvalidTextures(materials.Where(m => answer.Removed.Contains(m.Id)).Select(m => m.Material.Name).ToList(), answer.Changed);
+            });
         }
     }
 }

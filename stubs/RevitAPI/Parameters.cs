@@ -169,10 +169,10 @@ namespace Autodesk.Revit.DB
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType)
         {
             Name = name;
-            Type = dataType;
+            DataType = dataType;
         }
         public string Name { get; set; }
-        public ForgeTypeId Type { get; set; }
+        internal ForgeTypeId DataType { get; }
         public Guid GUID { get; set; } = Guid.Empty;
     }
 
@@ -260,7 +260,7 @@ namespace Autodesk.Revit.DB
         public Definition Create(ExternalDefinitionCreationOptions option)
         {
             if (items.Any(d => d.Name == option.Name)) throw new Exceptions.ArgumentException("A definition with this name exists in the group.");
-            var definition = new ExternalDefinition(option.Name, option.Type, option.GUID == Guid.Empty ? Guid.NewGuid() : option.GUID, group);
+            var definition = new ExternalDefinition(option.Name, option.DataType, option.GUID == Guid.Empty ? Guid.NewGuid() : option.GUID, group);
             items.Add(definition);
             file.Save();
             return definition;

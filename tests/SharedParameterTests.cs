@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Autodesk.Revit.DB;
 using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
@@ -46,6 +47,7 @@ public class SharedParameterTests
         });
 
         Assert.Equal(1000 / 304.8, material.LookupParameter("VDS_Joint_Width").AsDouble(), 9);
+        Assert.Equal(100, double.Parse(material.GetParameterValue("VDS_Joint_Width", "cm"), CultureInfo.CurrentCulture), 9);
         Assert.Null(document.ProjectInformation.LookupParameter("VDS_Joint_Width"));
         Assert.Equal(1, document.ParameterBindings.Size);
         Assert.Equal("Red brick", material.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).AsString());

@@ -34,6 +34,8 @@ public class UpdateTests
         PutTexture(removed, "Removed", 1000, new byte[] { 2 });
         PutTexture(unchanged, "Unchanged", 1000, new byte[] { 3 });
         foreach (var id in new[] { changed, removed, unchanged }) ImportTests.Import(id);
+        // A material of the user's own has the texture-id parameter, without a value.
+        TestHost.InTransaction(document, () => Material.Create(document, "Concrete"));
         var before = ImportTests.Materials(document).ToDictionary(m => m.Name, m => m.Id);
 
         PutTexture(changed, "Changed", 2000, new byte[] { 4, 5 });

@@ -24,7 +24,6 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
     [Export(typeof(IBaseLogicController))]
     internal class BaseLogicController : IBaseLogicController
     {
-        private static readonly Guid ConsentSchema = new Guid("{77D5337E-CE8B-4701-81AA-31343FF64A34}");
         private static readonly HttpClient http = new();
         private readonly IRevitHandler revitHandler;
         private readonly IVDSDownloadHandler downloadHandler;
@@ -160,7 +159,7 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         /// </summary>
         public Task<bool> CheckHasConsent(UIApplication comdata)
         {
-            Schema schema = Schema.Lookup(ConsentSchema);
+            Schema schema = Schema.Lookup(RevitJSObject.ConsentSchemaGuid);
             Entity entity = schema == null ? null : comdata.ActiveUIDocument.Document.ProjectInformation.GetEntity(schema);
             return Task.FromResult(entity != null && entity.IsValid() && entity.Get<bool>(schema.GetField("Consent")));
         }

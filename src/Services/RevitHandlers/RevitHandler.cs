@@ -20,6 +20,12 @@ using System.Windows.Documents;
 using Autodesk.Revit.DB.Plumbing;
 using System.Security.Policy;
 using System.Runtime.CompilerServices;
+using Evleria.Galrolix.TextureGenerator.Configuration;
+using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
+using Evleria.Galrolix.TextureGenerator.Services.EventManager;
+using Autodesk.Revit.DB.Visual;
+using System.IO;
+using System.Net.Http.Json;
 
 namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
 {
@@ -135,16 +141,6 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
     {
         public string ProjectId { get; set; }
     }
-}
-
-namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
-{
-    using Evleria.Galrolix.TextureGenerator.Configuration;
-    using Evleria.Galrolix.TextureGenerator.Models.SharedParameters;
-    using Evleria.Galrolix.TextureGenerator.Services.EventManager;
-    using Autodesk.Revit.DB.Visual;
-    using System.IO;
-    using System.Net.Http.Json;
 
     /// <summary>
     /// Makes and keeps up to date the add-in's materials, each of which holds its texture's id in a

@@ -31,7 +31,7 @@ app.MapGet("/api/textures/{id:guid}/image", (Guid id) =>
 int SaveTexture(Guid id, JsonObject texture)
 {
     texture["Version"] = (ReadTexture(id)?["Version"]?.GetValue<int>() ?? 0) + 1;
-    var image = texture["Image"]?.GetValue<string>() ?? Convert.ToBase64String(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "pages", "blank.png")));
+    var image = texture["Image"]?.GetValue<string>() ?? Convert.ToBase64String(File.ReadAllBytes(Path.Combine(pages, "blank.png")));
     File.WriteAllBytes(Path.Combine(data, id + ".png"), Convert.FromBase64String(image));
     texture.Remove("Image");
     File.WriteAllText(TextureFile(id), texture.ToJsonString());

@@ -29,6 +29,7 @@ public class ServicesTests
     {
         var page = TestHost.Resolve<IWebviewWindowDataContext>().RevitJsObject;
         Assert.False(HasConsent());
+        Assert.Throws<ArgumentException>(() => page.consent_view("privacy.html"));
 
         page.consent_accept();
         Assert.True(HasConsent());

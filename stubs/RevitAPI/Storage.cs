@@ -41,10 +41,14 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             lock (schemas) return schemas.TryGetValue(guid, out var schema) ? schema : null;
         }
 
-        /// <summary>A schema is registered once per session; building the same GUID again gives the registered one.</summary>
+        /// <summary>A schema is registered once per session; building the same GUID again throws, as in Revit.</summary>
         internal static Schema Register(Schema schema)
         {
-            lock (schemas) return schemas.TryGetValue(schema.GUID, out var existing) ? existing : schemas[schema.GUID] = schema;
+            lock (schemas)
+            {
+                if (schemas.ContainsKey(schema.GUID)) throw new Exceptions.InvalidOperationException("A different Schema with a matching identity already exists.");
+                return schemas[schema.GUID] = schema;
+            }
         }
     }
 

@@ -41,15 +41,19 @@ public class SharedParameterTests
             var materials = Category.GetCategory(document, BuiltInCategory.OST_Materials);
             materials.SetParameterTypeBinding("VDS_Joint_Width", SpecTypeId.Length, document);
             materials.SetParameterTypeBinding("VDS_Joint_Width", SpecTypeId.Length, document);
+            materials.SetParameterTypeBinding("VDS_Base_Material", SpecTypeId.Reference.Material, document);
 
             material.SetParameterValue("VDS_Joint_Width", "1000", "mm");
             material.SetParameterValue("all_model_description", "Red brick");
+            material.SetParameterValue("VDS_Base_Material", material.Id);
         });
 
         Assert.Equal(1000 / 304.8, material.LookupParameter("VDS_Joint_Width").AsDouble(), 9);
         Assert.Equal(100, double.Parse(material.GetParameterValue("VDS_Joint_Width", "cm"), CultureInfo.CurrentCulture), 9);
         Assert.Null(document.ProjectInformation.LookupParameter("VDS_Joint_Width"));
-        Assert.Equal(1, document.ParameterBindings.Size);
+        Assert.Equal(material.Id, material.LookupParameter("VDS_Base_Material").AsElementId());
+        Assert.Equal(material.Id.ToString(), material.GetParameterValue("VDS_Base_Material", null));
+        Assert.Equal(2, document.ParameterBindings.Size);
         Assert.Equal("Red brick", material.get_Parameter(BuiltInParameter.ALL_MODEL_DESCRIPTION).AsString());
         Assert.Throws<ArgumentException>(() => Category.GetCategory(document, BuiltInCategory.OST_Materials)
             .SetParameterTypeBinding("VDS_Joint_Width", SpecTypeId.String.Text, document));

@@ -40,7 +40,8 @@ namespace Autodesk.Revit.DB
             Definition = definition;
             var spec = definition.GetDataType();
             StorageType = UnitUtils.IsMeasurableSpec(spec) ? StorageType.Double
-                : spec == SpecTypeId.Int.Integer ? StorageType.Integer : StorageType.String;
+                : spec == SpecTypeId.Int.Integer ? StorageType.Integer
+                : spec == SpecTypeId.Reference.Material ? StorageType.ElementId : StorageType.String;
         }
 
         public Element Element { get; }
@@ -51,10 +52,12 @@ namespace Autodesk.Revit.DB
         public int AsInteger() => value is int i ? i : 0;
         public double AsDouble() => value is double d ? d : 0.0;
         public string AsString() => value as string;
+        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
 
         public bool Set(int value) => Store(StorageType.Integer, value);
         public bool Set(double value) => Store(StorageType.Double, value);
         public bool Set(string value) => Store(StorageType.String, value);
+        public bool Set(ElementId value) => Store(StorageType.ElementId, value);
 
         /// <summary>The display unit of a measurable parameter; other parameters have none and throw.</summary>
         public ForgeTypeId GetUnitTypeId()

@@ -34,6 +34,11 @@ namespace Autodesk.Revit.DB
         {
             public static ForgeTypeId Integer => new("autodesk.spec:spec.int64-2.0.0");
         }
+
+        public static class Reference
+        {
+            public static ForgeTypeId Material => new("autodesk.spec.reference:material-1.0.0");
+        }
     }
 
     public static class UnitTypeId

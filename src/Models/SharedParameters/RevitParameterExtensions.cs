@@ -173,7 +173,6 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
                 CreateCachedSetterForStorageType(eles.StorageType);
             }
 
-            // For ElementId the cached action is null, so this call throws NullReferenceException.
             cached_ValueSetters[eles.StorageType].Invoke(value, eles);
         }
 
@@ -234,8 +233,7 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
                 CreateCachedGetterForStorageType(eles.StorageType);
             }
 
-            // For ElementId the cached function is null and this call throws. A string parameter
-            // without a value gives null.
+            // A string parameter without a value gives null.
             return cached_ValueGetters[eles.StorageType].Invoke(eles, unit)?.ToString();
         }
 
@@ -370,7 +368,8 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
                     action = (value, parameter) => { parameter.Set(value.ToString()); };
                     break;
                 case StorageType.ElementId:
-                    // No setter is built. Null is cached for ElementId.
+                    // Takes an ElementId or its number as text.
+                    action = (value, parameter) => { parameter.Set(new ElementId(long.Parse(value.ToString()))); };
                     break;
                 default:
                     throw new NotImplementedException("Storage Type not yet implemented on parameter");
@@ -405,7 +404,7 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
                     func = (p, unit) => { return p.AsString(); };
                     break;
                 case StorageType.ElementId:
-                    // No getter is built. Null is cached for ElementId.
+                    func = (p, unit) => { return p.AsElementId(); };
                     break;
                 default:
                     throw new NotImplementedException("Storage Type not yet implemented on parameter");

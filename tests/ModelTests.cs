@@ -1,5 +1,7 @@
 using System.Text.Json;
+using Evleria.Galrolix.TextureGenerator.Configuration;
 using Evleria.Galrolix.TextureGenerator.Models;
+using Evleria.Galrolix.TextureGenerator.Services.Mef;
 using Xunit;
 
 namespace Evleria.Galrolix.TextureGenerator.Tests;
@@ -20,6 +22,13 @@ public class ModelTests
         Assert.Equal("be-nl", locale.LanguageCode);
         Assert.Equal(locale.Import_Success, locale.Get("Import_Success"));
         Assert.Equal("No_Such_Key", locale.Get("No_Such_Key"));
+    }
+
+    [Fact]
+    public void LocatorFindsAPartByItsTypeAsByItsTypeArgument()
+    {
+        Assert.Same(TestHost.Configuration, MefServiceLocator.Instance.GetInstance(typeof(AppConfiguration)));
+        Assert.Same(TestHost.Languages, Assert.Single(MefServiceLocator.Instance.GetAllInstances(typeof(LanguageConfiguration))));
     }
 
     [Fact]

@@ -54,8 +54,8 @@ namespace Evleria.Galrolix.TextureGenerator.Services.Mef
         {
             this.container = container;
             // Cached so the Type-based overloads can call the generic versions through reflection.
-            this.getAllInstances = GetType().GetMethod("GetAllInstances", new[] { typeof(Type) });
-            this.getInstance = GetType().GetMethod("GetInstance", new[] { typeof(Type) });
+            this.getAllInstances = GetType().GetMethod("GetAllInstances", 1, Type.EmptyTypes);
+            this.getInstance = GetType().GetMethod("GetInstance", 1, Type.EmptyTypes);
             instance = this;
             singletonServices = new Dictionary<Object, Object>();
         }

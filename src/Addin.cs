@@ -184,7 +184,7 @@ internal class Addin : IExternalApplication, IDisposable
             AttributedModelServices.ComposeExportedValue(mefcontainer, "REVITUIAPP", application);
             AttributedModelServices.ComposeExportedValue(mefcontainer, "UPLOADEDVDSFILES", new Dictionary<string, string>());
             // Requesting the export forces the dispatcher to be created now, during startup.
-            var o = mefcontainer.GetExport<IThreadDispatcher>().Value;
+            _ = mefcontainer.GetExport<IThreadDispatcher>().Value;
 
 
             return Result.Succeeded;

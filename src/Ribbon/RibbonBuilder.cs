@@ -24,10 +24,10 @@ namespace Evleria.Galrolix.TextureGenerator.Ribbon
             // Grouped per tab and panel, with panels ordered by the highest PanelIndex among their
             // items, e.g. items with indices 1 and 3 sort the panel at 3.
             var tabPanelTypes = types.GroupBy(x => x.Item2.TabName + "_" + x.Item2.PanelName).ToDictionary(x => x.Key, x => x.ToList()).OrderBy(x => x.Value.Max(y => y.Item2.PanelIndex));
-            foreach (var panelDical in tabPanelTypes)
+            foreach (var panel in tabPanelTypes)
             {
                 // Within a panel, items are added by ascending Order.
-                foreach (var t in panelDical.Value.OrderBy(X => X.Item2.Order))
+                foreach (var t in panel.Value.OrderBy(X => X.Item2.Order))
                 {
                     //Create a button
                     if (t.Item1.GetCustomAttributes(true).OfType<ButtonAttribute>().Count() > 0)

@@ -17,14 +17,14 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
             // IsMixture is set, and the numbers stay 0.
             if (texture.ArticleMix.Count() == 1)
             {
-                var articleMix = texture.ArticleMix.First();
+                var article = texture.ArticleMix.First();
                 // A missing technical entry leaves the matching property at 0.
-                if (articleMix.TechnicalInfo.Where(x => x.Id == appConfiguration.ThermalConductivity).FirstOrDefault() != null)
-                    ThermalConductivity = ParseToDouble(articleMix.TechnicalInfo.Where(x => x.Id == appConfiguration.ThermalConductivity).FirstOrDefault().Value);
-                if (articleMix.TechnicalInfo.Where(x => x.Id == appConfiguration.Density).FirstOrDefault() != null)
-                    Density = ParseToDouble(articleMix.TechnicalInfo.Where(x => x.Id == appConfiguration.Density).FirstOrDefault().Value);
-                ProductUrl = articleMix.ProductUrl;
-                ArticleCode = articleMix.ArticleCode;
+                if (article.TechnicalInfo.Where(x => x.Id == appConfiguration.ThermalConductivity).FirstOrDefault() != null)
+                    ThermalConductivity = ParseToDouble(article.TechnicalInfo.Where(x => x.Id == appConfiguration.ThermalConductivity).FirstOrDefault().Value);
+                if (article.TechnicalInfo.Where(x => x.Id == appConfiguration.Density).FirstOrDefault() != null)
+                    Density = ParseToDouble(article.TechnicalInfo.Where(x => x.Id == appConfiguration.Density).FirstOrDefault().Value);
+                ProductUrl = article.ProductUrl;
+                ArticleCode = article.ArticleCode;
             } else
             {
                 IsMixture = true;

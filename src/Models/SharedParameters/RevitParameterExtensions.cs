@@ -160,20 +160,20 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
             if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
 
             // check if lookup on built in name. if not found lookup on guid
-            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var parameter = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             // The BuiltInParameter enum name takes precedence. Only when none matches is the first
             // parameter whose display name matches, ignoring case, used.
-            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            parameter ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
             // An unknown parameter is ignored silently, unlike SetInstanceParameterValue, which
             // throws.
-            if (eles == null) return;
+            if (parameter == null) return;
 
-            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            if (!cached_ValueSetters.ContainsKey(parameter.StorageType))
             {
-                CreateCachedSetterForStorageType(eles.StorageType);
+                CreateCachedSetterForStorageType(parameter.StorageType);
             }
 
-            cached_ValueSetters[eles.StorageType].Invoke(value, eles);
+            cached_ValueSetters[parameter.StorageType].Invoke(value, parameter);
         }
 
         /// <summary>
@@ -186,32 +186,32 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
             if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
 
             // check if lookup on built in name. if not found lookup on guid
-            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            if (eles == null) return;
+            var parameter = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            parameter ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (parameter == null) return;
 
-            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            if (!cached_ValueSetters.ContainsKey(parameter.StorageType))
             {
-                CreateCachedSetterForStorageType(eles.StorageType);
+                CreateCachedSetterForStorageType(parameter.StorageType);
             }
 
-            var valueSetter = cached_ValueSetters[eles.StorageType];
+            var valueSetter = cached_ValueSetters[parameter.StorageType];
 
             var symbols = new DisplayUnitGenerator();
-            var unitInfo = symbols.FetchSymbols(eles.Definition.GetDataType()).Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            var unitInfo = symbols.FetchSymbols(parameter.Definition.GetDataType()).Where(X => string.Equals(X.Item2, unit, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
             if (unitInfo != null)
             {
                 Trace.TraceInformation($"Display unit found : using {unitInfo.Item1}");
                 // Converts through text with en-US formatting. With millimetres as the unit, for
                 // example, "1000" becomes about 3.28084 feet before it is stored.
-                valueSetter.Invoke(UnitUtils.ConvertToInternalUnits(double.Parse(value.ToString(), en_US), unitInfo.Item1).ToString(en_US), eles);
+                valueSetter.Invoke(UnitUtils.ConvertToInternalUnits(double.Parse(value.ToString(), en_US), unitInfo.Item1).ToString(en_US), parameter);
             }
             else
             {
                 // An unknown or empty unit symbol stores the value as given, assumed to be in
                 // internal units already.
-                valueSetter.Invoke(value, eles);
+                valueSetter.Invoke(value, parameter);
             }
         }
 
@@ -224,17 +224,17 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
             // Init if not yet initialized
             if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
 
-            var eles = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            eles ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            if (eles == null) return null;
+            var parameter = element.Parameters.OfType<Parameter>().Where(X => X.Definition is InternalDefinition).Where(X => string.Equals((X.Definition as InternalDefinition).BuiltInParameter.ToString(), sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            parameter ??= element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (parameter == null) return null;
 
-            if (!cached_ValueGetters.ContainsKey(eles.StorageType))
+            if (!cached_ValueGetters.ContainsKey(parameter.StorageType))
             {
-                CreateCachedGetterForStorageType(eles.StorageType);
+                CreateCachedGetterForStorageType(parameter.StorageType);
             }
 
             // A string parameter without a value gives null.
-            return cached_ValueGetters[eles.StorageType].Invoke(eles, unit)?.ToString();
+            return cached_ValueGetters[parameter.StorageType].Invoke(parameter, unit)?.ToString();
         }
 
         /// <summary>
@@ -247,18 +247,18 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
             // Init if not yet initialized
             if (spf == null) spf = Services.Mef.MefServiceLocator.Instance.GetInstance<ISharedParameters>();
 
-            var eles = element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-            if (eles == null)
+            var parameter = element.Parameters.OfType<Parameter>().Where(X => string.Equals(X.Definition.Name, sharedParameter, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            if (parameter == null)
             {
                 throw new ArgumentException(string.Format("Parameter not found on instance {0} ==> {1}", sharedParameter, element.Name));
             }
 
-            if (!cached_ValueSetters.ContainsKey(eles.StorageType))
+            if (!cached_ValueSetters.ContainsKey(parameter.StorageType))
             {
-                CreateCachedSetterForStorageType(eles.StorageType);
+                CreateCachedSetterForStorageType(parameter.StorageType);
             }
 
-            cached_ValueSetters[eles.StorageType].Invoke(value, eles);
+            cached_ValueSetters[parameter.StorageType].Invoke(value, parameter);
         }
 
         /// <summary>

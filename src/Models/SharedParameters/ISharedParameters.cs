@@ -14,7 +14,7 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters
         /// <summary>
         /// Deletes the backing file.
         /// </summary>
-        void RST();
+        void Reset();
 
 
     }

@@ -76,7 +76,7 @@ namespace Evleria.Galrolix.TextureGenerator.Models.SharedParameters {
         /// <summary>
         /// Deletes the add-in's file if it exists; the next GetDefinitions call recreates it empty.
         /// </summary>
-        public void RST()
+        public void Reset()
         {
             physicalSharedParametersFile.Refresh();
             if (physicalSharedParametersFile.Exists)

@@ -60,7 +60,7 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         public async Task Run(UIApplication commandData, bool openWebsite = true)
         {
             // Collected in the command's API context, before anything is awaited.
-            ProjectId = await revitHandler.GetProjectWithoutEventManagerId(CurrentLocale, commandData);
+            ProjectId = await revitHandler.GetProjectIdWithoutEventManager(CurrentLocale, commandData);
             if (openWebsite)
             {
                 Process.Start(new ProcessStartInfo(CurrentLocale.TextureWebsiteUrl + ProjectId) { UseShellExecute = true });
@@ -105,7 +105,7 @@ namespace Evleria.Galrolix.TextureGenerator.Controllers
         /// </summary>
         public async Task RunServices(UIApplication comdata)
         {
-            ProjectId = await revitHandler.GetProjectWithoutEventManagerId(CurrentLocale, comdata);
+            ProjectId = await revitHandler.GetProjectIdWithoutEventManager(CurrentLocale, comdata);
             IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
             vm.Url = await CallServices();
             windowController.OpenWebviewWindow("window", vm, false, true);

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
 {
     /// <summary>
-    /// Revit-side material and project operations. GetProjectWithoutEventManagerId takes the
+    /// Revit-side material and project operations. GetProjectIdWithoutEventManager takes the
     /// UIApplication directly, for use when the caller is already in API context.
     /// </summary>
     public interface IRevitHandler
@@ -17,7 +17,7 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         void UpdateTexture(Texture texture, UIApplication app);
         Task<string> GetProjectId(Locale  localeConfig);
 
-        Task<string> GetProjectWithoutEventManagerId(Locale localConfig, UIApplication app);
+        Task<string> GetProjectIdWithoutEventManager(Locale localeConfig, UIApplication app);
         InvalidTextures VerifyTextures(Locale localeConfig);
 
     }

@@ -338,9 +338,9 @@ namespace Evleria.Galrolix.TextureGenerator.Services.RevitHandlers
         /// As GetProjectId, for a caller in Revit's API context: the data is collected before
         /// anything is awaited.
         /// </summary>
-        public Task<string> GetProjectWithoutEventManagerId(Locale localConfig, UIApplication app)
+        public Task<string> GetProjectIdWithoutEventManager(Locale localeConfig, UIApplication app)
         {
-            return PostProject(localConfig, CollectProject(app.ActiveUIDocument.Document));
+            return PostProject(localeConfig, CollectProject(app.ActiveUIDocument.Document));
         }
 
         private static async Task<string> PostProject(Locale locale, VdsProjectData project)

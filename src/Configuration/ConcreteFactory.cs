@@ -19,7 +19,7 @@ namespace Evleria.Galrolix.TextureGenerator.Configuration;
 public class ConcreteFactory : IConcreteFactory
 {
     private Container cache = [];
-    private readonly Dictionary<Type, Type> scache = [];
+    private readonly Dictionary<Type, Type> concreteTypes = [];
 
     public ConcreteFactory()
     {
@@ -55,7 +55,7 @@ public class ConcreteFactory : IConcreteFactory
             // This stores a Func<T1>, while FactoryCreateNew casts to Func<object>; for a
             // value-type T1 that cast fails, since delegate variance covers reference types only.
             cache.Add(key, new Func<T1>(() => (T1)Activator.CreateInstance(concreteType)!));
-            scache.Add(key, concreteType);
+            concreteTypes.Add(key, concreteType);
         }
     }
 
@@ -64,7 +64,7 @@ public class ConcreteFactory : IConcreteFactory
         if (!cache.ContainsKey(interfaceType))
         {
             cache.Add(interfaceType, new Func<object>(() => Activator.CreateInstance(concreteType)!));
-            scache.Add(interfaceType, concreteType);
+            concreteTypes.Add(interfaceType, concreteType);
         }
     }
 
@@ -87,7 +87,7 @@ public class ConcreteFactory : IConcreteFactory
     {
         // Throws KeyNotFoundException for an unregistered interface; call CanResolveInterface
         // first.
-        return scache[theInterface];
+        return concreteTypes[theInterface];
     }
 }
 

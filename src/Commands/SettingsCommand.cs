@@ -43,10 +43,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
 
             AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
-            string url = configuration.UrlConfig;
-
             IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
-            vm.Url = url;
+            vm.Url = configuration.UrlConfig;
             MefServiceLocator.Instance.GetInstance<IWindowController>().OpenWebviewWindow("window", vm, true, true);
 
             return Result.Succeeded;

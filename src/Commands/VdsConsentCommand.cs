@@ -48,10 +48,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
 
                 AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
-                string url = configuration.UrlConsent;
-
                 IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
-                vm.Url = url;
+                vm.Url = configuration.UrlConsent;
                 // The callback runs after the window closes. Revit API calls must run in a Revit
                 // API context, so the work is queued as an external event and this thread waits
                 // for it.

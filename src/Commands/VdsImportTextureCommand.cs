@@ -43,9 +43,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
            
             AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
-            string url = configuration.UrlImport; 
             IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
-            vm.Url = url;
+            vm.Url = configuration.UrlImport;
             MefServiceLocator.Instance.GetInstance<IWindowController>().OpenWebviewWindow("window", vm, false, true);
 
 

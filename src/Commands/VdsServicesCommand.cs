@@ -54,10 +54,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                 {
                     AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
-                    string url = configuration.UrlConsent;
-
                     IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
-                    vm.Url = url;
+                    vm.Url = configuration.UrlConsent;
                     // The callback is not in Revit API context, so both the consent re-check and
                     // RunServices go through the external event queue and are awaited one after
                     // the other.

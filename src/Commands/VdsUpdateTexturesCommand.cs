@@ -43,10 +43,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
 
             AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
-            string url = configuration.UrlUpdate;
-
             IWebviewWindowDataContext vm = MefServiceLocator.Instance.GetInstance<IWebviewWindowDataContext>();
-            vm.Url = url;
+            vm.Url = configuration.UrlUpdate;
             MefServiceLocator.Instance.GetInstance<IWindowController>().OpenWebviewWindow("window", vm, false,true);
 
 

@@ -55,7 +55,7 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                 // for it.
                 MefServiceLocator.Instance.GetInstance<IWindowController>().OpenWebviewWindow("window", vm, true,true, delegate (bool z)
                 {
-                    IBaseLogicController appState = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
+                    IBaseLogicController controller = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
 
                     IRevitExternalEventManager externalEventManager = MefServiceLocator.Instance.GetInstance<IRevitExternalEventManager>();
 
@@ -64,10 +64,10 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                          {
                              // Blocks on the task, because the queued function must return a plain
                              // bool.
-                             bool value = appState.CheckHasConsent(app).Result;
+                             bool value = controller.CheckHasConsent(app).Result;
                              if (!value)
                              {
-                                 appState.RevokeConsent(app);
+                                 controller.RevokeConsent(app);
                              }
                              return value;
                          }

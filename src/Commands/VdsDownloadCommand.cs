@@ -45,8 +45,8 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
 
             try
             {
-                IBaseLogicController appState = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
-                appState.Run(commandData.Application, true);
+                IBaseLogicController controller = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
+                controller.Run(commandData.Application, true);
 
             }
             catch(Exception e)

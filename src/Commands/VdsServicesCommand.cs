@@ -47,10 +47,10 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
 
             try
             {
-                IBaseLogicController appState = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
+                IBaseLogicController controller = MefServiceLocator.Instance.GetInstance<IBaseLogicController>();
 
                 // Blocks on the consent check; this runs in the command's Revit context.
-                if (!appState.CheckHasConsent(commandData.Application).Result)
+                if (!controller.CheckHasConsent(commandData.Application).Result)
                 {
                     AppConfiguration configuration = MefServiceLocator.Instance.GetInstance<AppConfiguration>();
 
@@ -66,7 +66,7 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                         {
                             FunctionToExecute = delegate (UIApplication app, CancellationToken ct)
                             {
-                                return appState.CheckHasConsent(app).Result;
+                                return controller.CheckHasConsent(app).Result;
                             }
                         };
                         IRevitExternalEventManager externalEventManager = MefServiceLocator.Instance.GetInstance<IRevitExternalEventManager>();
@@ -82,7 +82,7 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                         {
                             ActionToExecute = delegate (UIApplication app)
                             {
-                                appState.RunServices(app);
+                                controller.RunServices(app);
                             }
                         };
                         externalEventManager.EnqueueItem(queue);
@@ -94,7 +94,7 @@ namespace Evleria.Galrolix.TextureGenerator.Commands
                 }
                 else
                 {
-                    appState.RunServices(commandData.Application);
+                    controller.RunServices(commandData.Application);
                 }
                 return Result.Succeeded;
             }
